@@ -15,6 +15,8 @@ namespace dorleto
         public static int exit = 0;
         public static int option = 0;
         public static int validate_val = 0;
+        // The weather service's address; METAWEATHER_URL points it elsewhere, with no trailing slash.
+        public static string metaweather_url = Environment.GetEnvironmentVariable("METAWEATHER_URL") ?? "https://www.metaweather.com";
         /// <summary>
         /// Saved forecasts live only in this list, so they are lost when the program ends. Their
         /// order is the order of saving, and the remove menu numbers them by that order.
@@ -213,7 +215,7 @@ namespace dorleto
             string keyword = trip[trip.Length - 1];
             if (keyword == "") return "empty keyword";
 
-            string searchURL = "https://www.metaweather.com/api/location/search/?lattlong=" + keyword;
+            string searchURL = metaweather_url + "/api/location/search/?lattlong=" + keyword;
 
             string response_string = the_request(searchURL);
 
@@ -224,7 +226,7 @@ namespace dorleto
         {
             if (woeid_param == "") return "empty keyword";
 
-            string searchURL = "https://www.metaweather.com/api/location/" + woeid_param;
+            string searchURL = metaweather_url + "/api/location/" + woeid_param;
 
             string response_string = the_request(searchURL);
 
@@ -319,7 +321,7 @@ namespace dorleto
             string keyword = trip[trip.Length - 1];
             if (keyword == "") return "empty keyword";
 
-            string searchURL = "https://www.metaweather.com/api/location/search/?query=" + keyword;
+            string searchURL = metaweather_url + "/api/location/search/?query=" + keyword;
 
             string response_string = the_request(searchURL);
 
@@ -332,7 +334,7 @@ namespace dorleto
             string keyword = trip[trip.Length - 1];
             if (keyword == "") return "empty keyword";
 
-            string searchURL = "https://www.metaweather.com/api/location/search/?query=" + keyword;
+            string searchURL = metaweather_url + "/api/location/search/?query=" + keyword;
 
             string response_string = the_request(searchURL);
 
