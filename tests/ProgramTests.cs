@@ -13,7 +13,7 @@ namespace dorleto.tests
     /// </summary>
     public class stand_in : IDisposable
     {
-        public string url;
+        string url;
         Process server;
 
         public stand_in()
@@ -22,16 +22,19 @@ namespace dorleto.tests
             probe.Start();
             url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            // the program started by each test reads the address from here
+            Environment.SetEnvironmentVariable("METAWEATHER_URL", url);
             server = start("MetaWeather.dll", url + "/");
             // its first line says it is listening
             server.StandardOutput.ReadLine();
         }
 
-        public static Process start(string dll, string arg)
+        public static Process start(string dll, params string[] args)
         {
             var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
-            info.ArgumentList.Add(arg);
+            foreach (var arg in args)
+                info.ArgumentList.Add(arg);
             return Process.Start(info);
         }
 
@@ -47,18 +50,10 @@ namespace dorleto.tests
     /// </summary>
     public class program_tests : IClassFixture<stand_in>
     {
-        string weather_url;
-
-        public program_tests(stand_in weather)
-        {
-            weather_url = weather.url;
-        }
-
         // Ends every script with exit, 1 and Enter, the way out of the program.
         string type_lines(params string[] lines)
         {
-            Environment.SetEnvironmentVariable("METAWEATHER_URL", weather_url);
-            using var program = stand_in.start("Program.dll", "");
+            using var program = stand_in.start("Program.dll");
             foreach (var line in lines.Concat(new[] { "exit", "1", "" }))
                 program.StandardInput.WriteLine(line);
             program.StandardInput.Close();
