@@ -13,14 +13,13 @@ namespace dorleto.tests
     /// </summary>
     public class stand_in : IDisposable
     {
-        string url;
         Process server;
 
         public stand_in()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             // the program started by each test reads the address from here
             Environment.SetEnvironmentVariable("METAWEATHER_URL", url);
