@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -173,7 +174,7 @@ namespace dorleto
                     {
                         printSavedData(the_db);
                     }
-                    else if (input.ToLower().Contains("ther remove"))
+                    else if (input.ToLower().Contains("ther remove") && the_db.Count != 0)
                     {
                         // Shows titles in list order so the number entered lines up with the
                         // position removed.
@@ -205,7 +206,8 @@ namespace dorleto
         }
 
         /// <summary>
-        /// Returns the raw JSON text of the search. The caller treats an empty string as no result.
+        /// Returns the raw JSON text of the search, or an empty string for an empty list. The caller
+        /// treats an empty string as no result.
         /// </summary>
         static string searchCityByCoordinate(string input_param)
         {
@@ -219,7 +221,7 @@ namespace dorleto
 
             string response_string = the_request(searchURL);
 
-            return response_string;
+            return response_string.Trim() == "[]" ? "" : response_string;
         }
 
         static string showConsolidatedWeather(string woeid_param)
@@ -256,19 +258,19 @@ namespace dorleto
             // temperature min (Celcius)
             Console.Write("min temp : \t");
             foreach (dynamic weatherdata in the_details_data_param.consolidated_weather)
-                Console.Write(Math.Round(Double.Parse(weatherdata.min_temp)) + "\t\t");
+                Console.Write(Math.Round(Double.Parse(weatherdata.min_temp, CultureInfo.InvariantCulture)) + "\t\t");
             Console.WriteLine("");
 
             // temperature max (Celcius)
             Console.Write("max temp : \t");
             foreach (dynamic weatherdata in the_details_data_param.consolidated_weather)
-                Console.Write(Math.Round(Double.Parse(weatherdata.max_temp)) + "\t\t");
+                Console.Write(Math.Round(Double.Parse(weatherdata.max_temp, CultureInfo.InvariantCulture)) + "\t\t");
             Console.WriteLine("");
 
             // current temp (Celcius)
             Console.Write("temp : \t\t");
             foreach (dynamic weatherdata in the_details_data_param.consolidated_weather)
-                Console.Write(Math.Round(Double.Parse(weatherdata.the_temp)) + "\t\t");
+                Console.Write(Math.Round(Double.Parse(weatherdata.the_temp, CultureInfo.InvariantCulture)) + "\t\t");
             Console.WriteLine("");
         }
 
@@ -298,19 +300,19 @@ namespace dorleto
                 // temperature min (Celcius)
                 Console.Write("min temp : \t");
                 foreach (dynamic weatherdata in item.consolidated_weather)
-                    Console.Write(Math.Round(Double.Parse(weatherdata.min_temp)) + "\t\t");
+                    Console.Write(Math.Round(Double.Parse(weatherdata.min_temp, CultureInfo.InvariantCulture)) + "\t\t");
                 Console.WriteLine("");
 
                 // temperature max (Celcius)
                 Console.Write("max temp : \t");
                 foreach (dynamic weatherdata in item.consolidated_weather)
-                    Console.Write(Math.Round(Double.Parse(weatherdata.max_temp)) + "\t\t");
+                    Console.Write(Math.Round(Double.Parse(weatherdata.max_temp, CultureInfo.InvariantCulture)) + "\t\t");
                 Console.WriteLine("");
 
                 // current temp (Celcius)
                 Console.Write("temp : \t\t");
                 foreach (dynamic weatherdata in item.consolidated_weather)
-                    Console.Write(Math.Round(Double.Parse(weatherdata.the_temp)) + "\t\t");
+                    Console.Write(Math.Round(Double.Parse(weatherdata.the_temp, CultureInfo.InvariantCulture)) + "\t\t");
                 Console.WriteLine("");
             }
         }
@@ -325,7 +327,7 @@ namespace dorleto
 
             string response_string = the_request(searchURL);
 
-            return response_string;
+            return response_string.Trim() == "[]" ? "" : response_string;
         }
 
         static string searchCityThenSave(string input_param)
@@ -338,7 +340,7 @@ namespace dorleto
 
             string response_string = the_request(searchURL);
 
-            return response_string;
+            return response_string.Trim() == "[]" ? "" : response_string;
         }
 
         /// <summary>

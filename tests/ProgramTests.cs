@@ -31,6 +31,8 @@ namespace dorleto.tests
         public static Process start(string dll, params string[] args)
         {
             var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            // a locale whose decimal separator is a comma, so that a temperature read in it is caught
+            info.Environment["LC_ALL"] = "de_DE.UTF-8";
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
             foreach (var arg in args)
                 info.ArgumentList.Add(arg);
@@ -110,8 +112,10 @@ namespace dorleto.tests
         [Fact]
         public void remove_drops_the_chosen_forecast_only()
         {
-            var output = type_lines("weather save san", "1", "weather save san", "2", "weather remove", "2", "weather show all");
+            // a remove with nothing kept goes back to the prompt
+            var output = type_lines("weather remove", "weather save san", "1", "weather save san", "2", "weather remove", "2", "weather show all");
 
+            Assert.Equal(1, count(output, "which one that you want to remove"));
             Assert.Contains("1. San Francisco\n2. San Diego\nwhich one that you want to remove", output);
             var shown = output.Substring(output.IndexOf("you want to remove"));
             Assert.Contains("weather for city San Francisco\n", shown);

@@ -3,7 +3,7 @@
 //   /api/location/search/?query=WORD       places whose title holds WORD
 //   /api/location/search/?lattlong=LAT,LONG places nearest first
 //   /api/location/WOEID                    that place's forecast
-// A search with no result answers an empty body, which the program reads as "data not found".
+// A search with no result answers an empty list, [].
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -57,8 +57,7 @@ namespace dorleto.stubs
                 else
                     found = Enumerable.Empty<JObject>();
 
-                var result = new JArray(found.Select(place => new JObject { ["title"] = place["title"], ["woeid"] = place["woeid"] }));
-                return result.Count == 0 ? "" : result.ToString();
+                return new JArray(found.Select(place => new JObject { ["title"] = place["title"], ["woeid"] = place["woeid"] })).ToString();
             }
 
             var wanted = path.StartsWith("/api/location/")
