@@ -50,13 +50,13 @@ namespace dorleto
 
                                 int i = 0;
                                 // Entries are listed from 1, so a choice maps to index option - 1.
-                                var the_req_0 = JsonConvert.DeserializeObject<List<Location>>(response_string);
+                                var the_locations = JsonConvert.DeserializeObject<List<Location>>(response_string);
 
                                 i = 0;
-                                foreach (dynamic dataitem in the_req_0)
+                                foreach (dynamic dataitem in the_locations)
                                 {
-                                    Console.Write(i + 1 + ". " + the_req_0[i].title);
-                                    Console.Write(" -- " + the_req_0[i].woeid);
+                                    Console.Write(i + 1 + ". " + the_locations[i].title);
+                                    Console.Write(" -- " + the_locations[i].woeid);
                                     Console.WriteLine("");
                                     i++;
                                 }
@@ -70,15 +70,15 @@ namespace dorleto
                                     {
                                         Console.Write("which one that you want to see (in number, ex: 1) ? ");
                                     } while (!int.TryParse(Console.ReadLine(), out option));
-                                    if (option < 1 || option > the_req_0.Count) Console.Write("not found !! ");
-                                } while (option < 1 || option > the_req_0.Count);
+                                    if (option < 1 || option > the_locations.Count) Console.Write("not found !! ");
+                                } while (option < 1 || option > the_locations.Count);
 
                                 // The second request fetches the forecast for the chosen place's
                                 // woeid, which is the id the search result carries.
-                                var response_string_1 = showConsolidatedWeather(the_req_0[option - 1].woeid.ToString());
-                                var the_details_0 = JsonConvert.DeserializeObject<RootObject>(response_string_1);
+                                var response_string_1 = showConsolidatedWeather(the_locations[option - 1].woeid.ToString());
+                                var the_details = JsonConvert.DeserializeObject<RootObject>(response_string_1);
 
-                                printDetails(the_details_0);
+                                printDetails(the_details);
                             }
                             else if (response_string.Length == 0)
                                 Console.WriteLine("data not found ");
@@ -96,12 +96,12 @@ namespace dorleto
                                 Console.WriteLine("data found: ");
 
                                 int i = 0;
-                                var the_req_0 = JsonConvert.DeserializeObject<List<Location>>(response_string);
+                                var the_locations = JsonConvert.DeserializeObject<List<Location>>(response_string);
 
                                 i = 0;
-                                foreach (dynamic dataitem in the_req_0)
+                                foreach (dynamic dataitem in the_locations)
                                 {
-                                    Console.WriteLine(i + 1 + ". " + the_req_0[i].title);
+                                    Console.WriteLine(i + 1 + ". " + the_locations[i].title);
                                     i++;
                                 }
 
@@ -113,14 +113,14 @@ namespace dorleto
                                         Console.Write("which one that you want to see (in number, ex: 1) ? ");
                                     } while (!int.TryParse(Console.ReadLine(), out option));
 
-                                    if (option < 1 || option > the_req_0.Count) Console.Write("not found !! ");
-                                } while (option < 1 || option > the_req_0.Count);
+                                    if (option < 1 || option > the_locations.Count) Console.Write("not found !! ");
+                                } while (option < 1 || option > the_locations.Count);
 
 
-                                var response_string_1 = showConsolidatedWeather(the_req_0[option - 1].woeid.ToString());
-                                var the_details_0 = JsonConvert.DeserializeObject<RootObject>(response_string_1);
+                                var response_string_1 = showConsolidatedWeather(the_locations[option - 1].woeid.ToString());
+                                var the_details = JsonConvert.DeserializeObject<RootObject>(response_string_1);
 
-                                printDetails(the_details_0);
+                                printDetails(the_details);
                             }
                             else if (response_string.Length == 0)
                                 Console.WriteLine("data not found ");
@@ -142,12 +142,12 @@ namespace dorleto
                             Console.WriteLine("data found: ");
 
                             int i = 0;
-                            var the_req_0 = JsonConvert.DeserializeObject<List<Location>>(response_string);
+                            var the_locations = JsonConvert.DeserializeObject<List<Location>>(response_string);
 
                             i = 0;
-                            foreach (dynamic dataitem in the_req_0)
+                            foreach (dynamic dataitem in the_locations)
                             {
-                                Console.WriteLine(i + 1 + ". " + the_req_0[i].title);
+                                Console.WriteLine(i + 1 + ". " + the_locations[i].title);
                                 i++;
                             }
 
@@ -159,13 +159,13 @@ namespace dorleto
                                     Console.Write("which one that you want to save (in number, ex: 1) ? ");
                                 } while (!int.TryParse(Console.ReadLine(), out option));
 
-                                if (option < 1 || option > the_req_0.Count) Console.Write("not found !! ");
-                            } while (option < 1 || option > the_req_0.Count);
+                                if (option < 1 || option > the_locations.Count) Console.Write("not found !! ");
+                            } while (option < 1 || option > the_locations.Count);
 
-                            var response_string_1 = showConsolidatedWeather(the_req_0[option - 1].woeid.ToString());
-                            var the_details_0 = JsonConvert.DeserializeObject<RootObject>(response_string_1);
+                            var response_string_1 = showConsolidatedWeather(the_locations[option - 1].woeid.ToString());
+                            var the_details = JsonConvert.DeserializeObject<RootObject>(response_string_1);
 
-                            the_db.Add(the_details_0);
+                            the_db.Add(the_details);
                         }
                         else if (response_string.Length == 0)
                             Console.WriteLine("data not found ");
