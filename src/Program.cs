@@ -213,8 +213,8 @@ namespace dorleto
         {
             // Splitting on spaces and tabs with empty entries removed makes repeated spaces
             // harmless when picking the last word.
-            string[] trip = input_param.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            string keyword = trip[trip.Length - 1];
+            string[] words = input_param.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            string keyword = words[words.Length - 1];
             if (keyword == "") return "empty keyword";
 
             string searchURL = metaweather_url + "/api/location/search/?lattlong=" + keyword;
@@ -319,8 +319,8 @@ namespace dorleto
 
         static string searchCity(string input_param)
         {
-            string[] trip = input_param.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            string keyword = trip[trip.Length - 1];
+            string[] words = input_param.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            string keyword = words[words.Length - 1];
             if (keyword == "") return "empty keyword";
 
             string searchURL = metaweather_url + "/api/location/search/?query=" + keyword;
@@ -332,8 +332,8 @@ namespace dorleto
 
         static string searchCityThenSave(string input_param)
         {
-            string[] trip = input_param.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            string keyword = trip[trip.Length - 1];
+            string[] words = input_param.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            string keyword = words[words.Length - 1];
             if (keyword == "") return "empty keyword";
 
             string searchURL = metaweather_url + "/api/location/search/?query=" + keyword;
