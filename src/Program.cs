@@ -52,7 +52,6 @@ namespace dorleto
                                 // Entries are listed from 1, so a choice maps to index option - 1.
                                 var the_locations = JsonConvert.DeserializeObject<List<Location>>(response_string);
 
-                                i = 0;
                                 foreach (dynamic dataitem in the_locations)
                                 {
                                     Console.Write(i + 1 + ". " + the_locations[i].title);
@@ -98,7 +97,6 @@ namespace dorleto
                                 int i = 0;
                                 var the_locations = JsonConvert.DeserializeObject<List<Location>>(response_string);
 
-                                i = 0;
                                 foreach (dynamic dataitem in the_locations)
                                 {
                                     Console.WriteLine(i + 1 + ". " + the_locations[i].title);
@@ -144,7 +142,6 @@ namespace dorleto
                             int i = 0;
                             var the_locations = JsonConvert.DeserializeObject<List<Location>>(response_string);
 
-                            i = 0;
                             foreach (dynamic dataitem in the_locations)
                             {
                                 Console.WriteLine(i + 1 + ". " + the_locations[i].title);
