@@ -277,7 +277,7 @@ namespace dorleto
         /// </summary>
         static void printSavedData(List<RootObject> the_param)
         {
-            // saved data print several shown
+            // print every saved forecast
             foreach (dynamic item in the_param)
             {
                 Console.WriteLine("weather for city " + item.title);
